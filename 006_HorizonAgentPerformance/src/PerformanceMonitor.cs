@@ -1,4 +1,3 @@
-using Horizon.BrokerAgent.Wrapper;
 using System;
 using System.Linq;
 using System.Threading;
@@ -63,7 +62,7 @@ namespace Horizon.Agent.Performance
         /// </summary>
         void OnSessionChanged(object sender, EventArgs e)
         {
-            if (this.Session.Protocol != ProtocolTypes.Unknown &&
+            if (this.Session.Protocol != ProtocolTypes.None &&
                 this.Session.Protocol != provider?.Protocol)
             {
                 TraceLog.TraceInformation("Protocol has changed from {0} to {1}",
