@@ -1,6 +1,5 @@
 namespace Horizon.Controls.Chart.Elements
 {
-    using Horizon.Controls.Chart.Constants;
     using System;
     using System.Collections.Generic;
     using System.Globalization;
