@@ -1,7 +1,6 @@
 using Horizon.Common.MVVM;
 using Horizon.Common.TraceLog;
 using Horizon.PerformanceTracker.Log;
-using Horizon.PerformanceTracker.Models;
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -58,6 +57,8 @@ namespace Horizon.PerformanceTracker
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
+
+            this.ApplyTheme("Default");
 
             // Parse any command args that were passed to application on launch.
             ParseCommandArgs(e);

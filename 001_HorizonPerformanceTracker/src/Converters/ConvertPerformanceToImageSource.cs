@@ -19,13 +19,13 @@ namespace Horizon.PerformanceTracker.Converters {
             // A level outside the cases below leaves the path empty when it is handed to the image
             // lookup.
             var path = string.Empty;
-            // Unknown and Default share the plain icon, and Warning and Error share the "_on"
+            // Unknown and Good share the plain icon, and Warning and Error share the "_on"
             // icon. Only the split between those two groups is visible.
             switch (performance.Level) {
                 case PerformanceLevel.Unknown:
                     path = "pack://application:,,,/Horizon.PerformanceTracker;component/Resources/Horizon_Performance.ico";
                     break;
-                case PerformanceLevel.Default:
+                case PerformanceLevel.Good:
                     path = "pack://application:,,,/Horizon.PerformanceTracker;component/Resources/Horizon_Performance.ico";
                     break;
                 case PerformanceLevel.Warning:

@@ -15,8 +15,8 @@ namespace Horizon.PerformanceTracker.Converters {
             var builder = new StringBuilder();
             // Entries follow the enum's declaration order, not the order in which flags were set.
             foreach (PerformanceItem item in Enum.GetValues(typeof(PerformanceItem))) {
-                // Unknown is never listed, even when its flag test would pass.
-                if (item == PerformanceItem.Unknown) { continue; }
+                // None is never listed, since every value has its flag.
+                if (item == PerformanceItem.None) { continue; }
 
                 if (performance.Item.HasFlag(item)) {
                     builder.Append(GetItemInfo(item) + ", ");
@@ -34,7 +34,7 @@ namespace Horizon.PerformanceTracker.Converters {
 
         private string GetItemInfo(PerformanceItem item) {
             switch (item) {
-                case PerformanceItem.EstimatedBandwidth: return Resources.Performance_Item_EstimatedBandwidth;
+                case PerformanceItem.Bandwidth: return Resources.Performance_Item_EstimatedBandwidth;
                 case PerformanceItem.PacketLoss: return Resources.Performance_Item_PacketLoss;
                 case PerformanceItem.RoundTrip: return Resources.Performance_Item_RoundTrip;
             }

@@ -14,13 +14,12 @@ namespace Horizon.PerformanceTracker.Converters {
 
             // A level outside the cases below gives an empty title.
             var title = string.Empty;
-            // Default is shown as the "Good" text, so the level names and the resource names
-            // differ.
+            // Good is shown as the "Good" text from Performance_Level_Good.
             switch (performance.Level) {
                 case PerformanceLevel.Unknown:
                     title = Resources.Performance_Level_Unknown;
                     break;
-                case PerformanceLevel.Default:
+                case PerformanceLevel.Good:
                     title = Resources.Performance_Level_Good;
                     break;
                 case PerformanceLevel.Warning:

@@ -23,11 +23,11 @@ namespace Horizon.PerformanceTracker.Converters
                 case ProtocolTypes.RDP:
                     // RDP shows no image.
                     return null;
-                case ProtocolTypes.PCOIP:
+                case ProtocolTypes.PCoIP:
                     imagePath = @"/Resources/PCoIP.png";
                     break;
-                case ProtocolTypes.BLAST:
-                case ProtocolTypes.ALL:
+                case ProtocolTypes.Blast:
+                case ProtocolTypes.Mockup:
                     imagePath = @"/Resources/Blast.png";
                     break;
             }

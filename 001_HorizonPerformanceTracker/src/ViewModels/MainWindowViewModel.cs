@@ -84,7 +84,7 @@ namespace Horizon.PerformanceTracker.ViewModels
                 string debugMode = ConfigurationManager.AppSettings.Get("debugMode");
                 if (debugMode != null && Boolean.Parse(debugMode))
                 {
-                    session.Protocol = ProtocolTypes.ALL;
+                    session.Protocol = ProtocolTypes.Mockup;
                 }
             }
             catch (Exception e)
@@ -303,14 +303,14 @@ namespace Horizon.PerformanceTracker.ViewModels
                     BitmapCacheOption.Default);
 
                 TraceLog.TraceInformation("GetNotifyIcon: Get icon of client type {0}", session.Client.Type);
-                // RDS sessions from browser or HTML clients get the widest frame in the icon file.
+                // Application (RDS) sessions from browser or HTML clients get the widest frame in the icon file.
                 // Every other client gets a frame sized to the system small-icon metric.
-                if (session.Client.SessionType == SessionTypes.RDS)
+                if (session.Client.SessionType == SessionTypes.Application)
                 {
-                    if (session.Client.Type == ClientTypes.CHROME ||
-                        session.Client.Type == ClientTypes.FIREFOX ||
-                        session.Client.Type == ClientTypes.IE ||
-                        session.Client.Type == ClientTypes.HTML)
+                    if (session.Client.Type == ClientTypes.ChromeNative ||
+                        session.Client.Type == ClientTypes.WebClient ||
+                        session.Client.Type == ClientTypes.WebClient ||
+                        session.Client.Type == ClientTypes.HtmlAccess)
                     {
                         // The widest frame is used here; the system metric is not consulted.
                         return bd.Frames.OrderByDescending(f => f.Width).First();

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Horizon.PerformanceTracker.Models;
 using Horizon.PerformanceTracker.ViewModels;
 
 namespace Horizon.PerformanceTracker.Views
