@@ -60,5 +60,13 @@ namespace Horizon.Tests
             Assert.Equal("[Warning] inner", lines[3]);
             Assert.Equal(5, lines.Count);
         }
+
+        [Fact]
+        public void TraceObjectListsThePropertiesButNotTheIndexers()
+        {
+            TraceLog.TraceObject("abc");
+
+            Assert.Equal(new[] { "String: {'Length': '3', }" }, lines);
+        }
     }
 }

@@ -79,9 +79,9 @@ namespace Horizon.WaveLib.Net
         private static string GetWaveDllDirectoryFromConfig()
         {
             string path = "";
-            // The key depends on whether the operating system is 64-bit, not on the process
-            // bitness, so a 32-bit process on a 64-bit OS still reads "wavex64".
-            string waveDllPath = AppConfig.GetAppSeting(Environment.Is64BitOperatingSystem ? X64_WAVE_PATH : X86_WAVE_PATH);
+            // The key follows the process bitness, since a 32-bit process on a 64-bit OS can load
+            // only the 32-bit library from "wavex86".
+            string waveDllPath = AppConfig.GetAppSeting(Environment.Is64BitProcess ? X64_WAVE_PATH : X86_WAVE_PATH);
             if (false == String.IsNullOrEmpty(waveDllPath))
             {
                 // A relative path is resolved against the folder of the calling assembly.

@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text;
@@ -189,7 +190,8 @@ namespace Horizon.Common.TraceLog
          // whole trace.
          var sb = new StringBuilder(v.GetType().Name + ": {");
 
-         foreach (var prop in v.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))
+         // Indexers are left out: they cannot be read without index arguments.
+         foreach (var prop in v.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(p => p.GetIndexParameters().Length == 0))
          {
             sb.AppendFormat("'{0}': '{1}', ", prop.Name, prop.GetValue(v, null));
          }
