@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Horizon.Agent.Performance;
 using Microsoft.Win32;
 using Xunit;
@@ -66,6 +67,25 @@ namespace Horizon.Tests
             Assert.Equal(400, config.BlastThresholdValues[PerformanceLevel.Error][PerformanceItem.RoundTrip]);
             Assert.Equal(0.1, config.BlastThresholdValues[PerformanceLevel.Error][PerformanceItem.PacketLoss], 10);
             Assert.Equal(1500000, config.BlastThresholdValues[PerformanceLevel.Warning][PerformanceItem.Bandwidth]);
+        }
+
+        [Fact]
+        public void LossFractionsReadTheSameUnderACommaCulture()
+        {
+            TestSetup.WriteKey(Registry.LocalMachine, OptionKey, "ErrorBlastLossValue", "2.5");
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var config = Create();
+
+                Assert.Equal(0.025, config.BlastThresholdValues[PerformanceLevel.Error][PerformanceItem.PacketLoss], 10);
+                Assert.Equal(0.005, config.PCoIPThresholdValues[PerformanceLevel.Warning][PerformanceItem.PacketLoss], 10);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
     }
 }

@@ -1,6 +1,7 @@
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Horizon.Common.TraceLog;
 
 namespace Horizon.Agent.Performance
@@ -293,18 +294,19 @@ namespace Horizon.Agent.Performance
         }
 
         /// <summary>
-        /// Parses with the current culture, so the decimal separator follows the machine settings.
+        /// Parses with the invariant culture, so "0.5" is a half whatever the machine's decimal
+        /// separator.
         /// </summary>
         double ConvertToDouble(string key)
         {
             var item = policies[key];
             double val = 0;
-            if (item.Value != null && Double.TryParse(item.Value.ToString(), out val))
+            if (item.Value != null && Double.TryParse(item.Value.ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out val))
             {
                 return val;
             }
 
-            return Convert.ToDouble(item.DefaultValue);
+            return Convert.ToDouble(item.DefaultValue, CultureInfo.InvariantCulture);
         }
 
         class GPO

@@ -248,12 +248,13 @@ namespace Horizon.Agent.Performance
         {
             TraceLog.TraceInformation("Perf monitor begin to stop");
 
+            bool gateTaken = true;
             if (timer != null)
             {
                 timer.Stop();
                 // Waits up to two seconds for a collection in progress to finish before the
                 // provider is closed.
-                timerElapsedEvent.WaitOne(2000);
+                gateTaken = timerElapsedEvent.WaitOne(2000);
             }
 
             if (provider != null)
@@ -263,9 +264,13 @@ namespace Horizon.Agent.Performance
                 provider = null;
             }
 
-            TraceLog.TraceDebug("timerElapsedEvent is set in PerformanceMonitor Stop.");
-            // Releases the gate again, since the wait above took the signal.
-            timerElapsedEvent.Set();
+            // Releases the gate again when the wait above took the signal; a collection that still
+            // holds it releases it when it ends.
+            if (gateTaken)
+            {
+                TraceLog.TraceDebug("timerElapsedEvent is set in PerformanceMonitor Stop.");
+                timerElapsedEvent.Set();
+            }
         }
 
         public void ChangeCollectionFrequency(double interval)
@@ -286,6 +291,8 @@ namespace Horizon.Agent.Performance
             {
                 if (disposing)
                 {
+                    // Closes the provider when the caller did not stop the monitor first.
+                    Stop();
                     // The monitor disposes the session it was given, so the caller must not use
                     // that session afterwards.
                     session?.Dispose();

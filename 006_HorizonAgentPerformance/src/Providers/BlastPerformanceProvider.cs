@@ -36,6 +36,10 @@ namespace Horizon.Agent.Performance.Providers
         public void Close()
         {
             wave.CloseWave();
+            CPUUsage?.Dispose();
+            RAMUsage?.Dispose();
+            SystemCPUUsage?.Dispose();
+            CPUUsage = RAMUsage = SystemCPUUsage = null;
             Available = false;
             HorizonTraceLog.TraceInformation($"Blast performance provider was closed successfully.");
         }
@@ -96,7 +100,7 @@ namespace Horizon.Agent.Performance.Providers
                 // count and scaling gives a 0 to 1 fraction: 200 on 8 cores gives 0.25. The first
                 // NextValue of a counter returns 0.
                 rawData.Encoder.CPUUsage = (this.CPUUsage?.NextValue() / Environment.ProcessorCount) * 0.01f;
-                rawData.Encoder.RAMUsage = (this.RAMUsage?.NextValue() * 0.01f);
+                rawData.Encoder.RAMUsage = this.RAMUsage?.NextValue();
                 // The _Total processor counter is already 0 to 100, so it is only scaled: 35
                 // becomes 0.35.
                 rawData.Encoder.SystemCPUUsage = this.SystemCPUUsage?.NextValue() * 0.01f;

@@ -45,10 +45,14 @@ namespace Horizon.Agent.Performance.Providers
         public bool Available { get; private set; }
 
         /// <summary>
-        /// Only clears Available; the pipe and counters are kept.
+        /// Clears Available and releases the counters, which Open creates again; the pipe is kept.
         /// </summary>
         public void Close()
         {
+            CPUUsage?.Dispose();
+            RAMUsage?.Dispose();
+            SystemCPUUsage?.Dispose();
+            CPUUsage = RAMUsage = SystemCPUUsage = null;
             Available = false;
             HorizonTraceLog.TraceInformation($"PCoIP performance provider was closed successfully.");
         }
@@ -89,7 +93,7 @@ namespace Horizon.Agent.Performance.Providers
 
                 // Collect CPU & memory usage
                 rawData.Encoder.CPUUsage = (this.CPUUsage?.NextValue() / Environment.ProcessorCount) * 0.01f;
-                rawData.Encoder.RAMUsage = (this.RAMUsage?.NextValue() * 0.01f);
+                rawData.Encoder.RAMUsage = this.RAMUsage?.NextValue();
                 rawData.Encoder.SystemCPUUsage = this.SystemCPUUsage?.NextValue() * 0.01f;
 
                 return true;

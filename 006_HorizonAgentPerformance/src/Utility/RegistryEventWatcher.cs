@@ -145,6 +145,12 @@ namespace Horizon.Agent.Performance.Utility
                             this, new RegistryKeyChangedEventArgs(
                                 e.NewEvent, RegistryKeyChangedEventArgs.RegistryAction.Created));
                     }
+                    else
+                    {
+                        // A key between the ancestor and the target may have been created:
+                        // restarting moves the watch down to the nearest existing key.
+                        Restart();
+                    }
                 }
             }
             else
