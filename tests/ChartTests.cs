@@ -15,6 +15,8 @@ namespace Horizon.Tests
         [Fact]
         public void DataPointCollectionDropsTheOldestPointsPastItsCapacity()
         {
+            Assert.Equal(new[] { 1 }, new DataPointCollection<int> { 1 });
+
             var points = new DataPointCollection<int> { DataCapacity = 3 };
             points.Add(1);
             points.Add(2);

@@ -40,7 +40,7 @@ namespace Horizon.Controls.Chart
             new PropertyMetadata(SystemFonts.MessageFontFamily));
 
         public static readonly DependencyProperty FontStretchProperty =
-            DependencyProperty.Register("FontStretches", typeof(FontStretch), typeof(Axis),
+            DependencyProperty.Register("FontStretch", typeof(FontStretch), typeof(Axis),
             new PropertyMetadata(FontStretches.Medium));
 
         public static readonly DependencyProperty FontStyleProperty =

@@ -22,7 +22,7 @@ namespace Horizon.Controls.Chart
         /// Point list capacity, 
         /// If the number of points exceeds the data capacity, first some points will be removed
         /// </summary>
-        public int DataCapacity;
+        public int DataCapacity = int.MaxValue;
 
         /// <summary>
         /// Add an item

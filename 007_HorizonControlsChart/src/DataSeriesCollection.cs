@@ -65,6 +65,13 @@ namespace Horizon.Controls.Chart
                     }
                     break;
                 case NotifyCollectionChangedAction.Replace:
+                    if (e.OldItems != null)
+                    {
+                        foreach (DataSeries item in e.OldItems)
+                        {
+                            col.curveSources.RemoveAll(x => x.DataSeries == item);
+                        }
+                    }
                     if (e.NewItems != null)
                     {
                         foreach (DataSeries item in e.NewItems)

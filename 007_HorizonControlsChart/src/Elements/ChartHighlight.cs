@@ -142,10 +142,11 @@ namespace Horizon.Controls.Chart.Elements
         {
             base.OnRender(drawingContext);
 
-            // A re-render while the mouse is over the panel updates the highlight to the current
-            // mouse position.
-            if (isTooltipEnabled)
+            // A re-render while the mouse is over the panel rebuilds the highlight at the current
+            // mouse position, since the data or the axes may have changed under the same X.
+            if (isTooltipEnabled && Chart?.XAxis != null)
             {
+                current = null;
                 UpdateHighlight(System.Windows.Input.Mouse.GetPosition(this));
             }
         }
@@ -204,7 +205,7 @@ namespace Horizon.Controls.Chart.Elements
             var pt = Chart.FindClosestPoint(pos.X);
             // Nothing is redrawn while the nearest point keeps the same X, which avoids rebuilding
             // the tooltip on every move.
-            if (Equals(current?.X, pt?.X))
+            if (current != null && Equals(current.X, pt?.X))
             {
                 return;
             }

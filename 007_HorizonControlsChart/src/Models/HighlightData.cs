@@ -39,7 +39,7 @@ namespace Horizon.Controls.Chart.Models
         }
 
         /// <summary>
-        /// Throws when Points is null, which is its initial value.
+        /// Gives only X while Points is null, which is its initial value.
         /// </summary>
         public override string ToString()
         {
@@ -49,7 +49,7 @@ namespace Horizon.Controls.Chart.Models
                 builder.AppendLine(X);
             }
 
-            foreach (var pt in Points)
+            foreach (var pt in Points ?? new List<HighlightPoint>())
             {
                 // One line per series in the form "Label: value".
                 builder.AppendLine($"{pt.SeriesName}: {pt.Y}");
