@@ -1,6 +1,7 @@
 using Horizon.Controls.Indicators.Elements;
 using Horizon.Controls.Indicators.Models;
 using System;
+using System.Collections.Specialized;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -164,7 +165,16 @@ namespace Horizon.Controls.Indicators
             LevelGauge me = d as LevelGauge;
             if (me == null) return;
 
+            // Entries added to or removed from the source later redraw the arcs too.
+            if (e.OldValue is LevelGaugeDataSource oldSource) oldSource.CollectionChanged -= me.OnDataSourceCollectionChanged;
+            if (e.NewValue is LevelGaugeDataSource newSource) newSource.CollectionChanged += me.OnDataSourceCollectionChanged;
+
             me.UpdateLevelArea();
+        }
+
+        private void OnDataSourceCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            UpdateLevelArea();
         }
 
         private static void OnCurrentLevelChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
@@ -268,10 +278,9 @@ namespace Horizon.Controls.Indicators
 
                 this.partLevelArea.Children.Add(arc);
 
-                // Each arc is one degree short and the next starts one degree late, leaving a 2
-                // degree gap: with 4 entries the first arc spans -180 to -136 and the second
-                // starts at -134.
-                start_angle += (angle + 1.0);
+                // Each arc is one degree short of its segment, leaving a 1 degree gap: with 4
+                // entries the first arc spans -180 to -136 and the second starts at -135.
+                start_angle += angle;
             }
         }
 

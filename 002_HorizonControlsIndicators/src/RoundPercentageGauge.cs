@@ -1,6 +1,7 @@
 using Horizon.Controls.Indicators.Elements;
 using Horizon.Controls.Indicators.Models;
 using System;
+using System.Collections.Specialized;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -65,9 +66,16 @@ namespace Horizon.Controls.Indicators
 
             if (me == null) return;
 
-            // Only assigning a new DataSource lands here; adding to or removing from the same
-            // collection does not redraw.
+            // Entries added to or removed from the source later redraw the rings too.
+            if (e.OldValue is PercentageGaugeDataSource oldSource) oldSource.CollectionChanged -= me.OnDataSourceCollectionChanged;
+            if (e.NewValue is PercentageGaugeDataSource newSource) newSource.CollectionChanged += me.OnDataSourceCollectionChanged;
+
             me.UpdateRounds();
+        }
+
+        private void OnDataSourceCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            UpdateRounds();
         }
 
         private void UpdateRounds()
