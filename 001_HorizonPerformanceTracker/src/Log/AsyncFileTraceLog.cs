@@ -72,8 +72,8 @@ namespace Horizon.PerformanceTracker.Log
 
             string logFolder = GetHorizonUserTempFolder();
 
-            // If the folder cannot be created or modified, no thread is started. OnWrite then
-            // still enqueues lines, but nothing writes them.
+            // If the folder cannot be created or modified, no thread is started and LogDirectory
+            // stays null. OnWrite then sends lines to Trace.
             if (FileSystemUtility.TryCreateDirectory(logFolder))
             {
                 this.LogDirectory = logFolder;
@@ -251,20 +251,20 @@ namespace Horizon.PerformanceTracker.Log
                     .Replace("\n", "\\n")
                     .Replace("\t", "\\t"));
 
-            // Once disposed, messages go to Trace instead of the queue, because the writer thread
-            // has ended.
-            if (IsDisposed)
-            {
-                Trace.WriteLine(log);
-                return;
-            }
-
             lock (locker)
             {
-                this.logQueue.Enqueue(log);
-            }
+                // Once disposed, or without a log folder, messages go to Trace instead of the
+                // queue, because no writer thread runs. The lock keeps Dispose from closing the
+                // events between this check and the Set.
+                if (IsDisposed || LogDirectory == null)
+                {
+                    Trace.WriteLine(log);
+                    return;
+                }
 
-            logArrivedEvent.Set();
+                this.logQueue.Enqueue(log);
+                logArrivedEvent.Set();
+            }
         }
 
         #region IDisposable Support
@@ -274,7 +274,10 @@ namespace Horizon.PerformanceTracker.Log
         {
             if (!IsDisposed)
             {
-                IsDisposed = true;
+                lock (locker)
+                {
+                    IsDisposed = true;
+                }
                 if (disposing)
                 {
                     logExitEvent?.Set();
