@@ -10,20 +10,20 @@ namespace Horizon.Common.MVVM
     public static class SafeDispatcher
     {
         /// <summary>
-        /// The application's dispatcher wins over the source's, so work goes to the main UI thread
-        /// even for objects owned by another dispatcher thread. Without an application it falls
-        /// back to the source's, then the calling thread's.
+        /// The source's dispatcher wins over the application's, so work goes to the thread that
+        /// owns the object even when that is not the main UI thread. Without a source it falls
+        /// back to the application's, then the calling thread's.
         /// </summary>
         public static Dispatcher GetDispatcher(this DispatcherObject source)
         {
-            if (Application.Current != null)
-            {
-                return Application.Current.Dispatcher;
-            }
-
             if (source?.Dispatcher != null)
             {
                 return source.Dispatcher;
+            }
+
+            if (Application.Current != null)
+            {
+                return Application.Current.Dispatcher;
             }
 
             // CurrentDispatcher creates one for this thread if needed, so CheckAccess is then true
