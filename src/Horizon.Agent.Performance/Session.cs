@@ -210,12 +210,12 @@ namespace Horizon.Agent.Performance
         /// </summary>
         private bool LoadSessionData(RegistryKey sessionKey, object obj)
         {
-            var pts = obj.GetType().GetProperties(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance);
+            var properties = obj.GetType().GetProperties(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance);
             var result = false;
 
-            foreach (var pt in pts)
+            foreach (var property in properties)
             {
-                var sessionDatas = pt.GetCustomAttributes(typeof(SessionDataAttribute), false) as SessionDataAttribute[];
+                var sessionDatas = property.GetCustomAttributes(typeof(SessionDataAttribute), false) as SessionDataAttribute[];
                 if (sessionDatas.Any())
                 {
                     var value = sessionKey.GetValue(sessionDatas[0].Key);
@@ -223,20 +223,20 @@ namespace Horizon.Agent.Performance
                     {
                         try
                         {
-                            if (pt.PropertyType.IsEnum)
+                            if (property.PropertyType.IsEnum)
                             {
                                 // Goes through EnumKey matching first, then falls back to a plain
                                 // enum name parse; an unknown string throws and is handled below.
-                                value = value.ToString().ToEnumValue(pt.PropertyType);
+                                value = value.ToString().ToEnumValue(property.PropertyType);
                             }
-                            else if (pt.PropertyType == typeof(bool))
+                            else if (property.PropertyType == typeof(bool))
                             {
                                 // Case-insensitive. Only "true" or "1" gives true; "yes" or "0"
                                 // gives false, and a DWORD 1 reads as "1".
                                 value = string.Compare(value.ToString(), "true", true) == 0 ||
                                         string.Compare(value.ToString(), "1", true) == 0;
                             }
-                            else if (pt.PropertyType == typeof(int))
+                            else if (property.PropertyType == typeof(int))
                             {
                                 // Throws on text that is not an integer, for example "2 displays";
                                 // the catch handles it.
@@ -253,7 +253,7 @@ namespace Horizon.Agent.Performance
                         }
 
                         
-                        pt.SetValue(obj, value, null);
+                        property.SetValue(obj, value, null);
                         result = true;
                     }
                 }

@@ -1,5 +1,5 @@
 using Horizon.WaveLib.Net;
-using HorizonPerformanceCounter = Horizon.Agent.Performance.Utility.PerformanceProviderExtension;
+using Horizon.Agent.Performance.Utility;
 using HorizonTraceLog = Horizon.Common.TraceLog.TraceLog;
 using System;
 using System.Diagnostics;
@@ -60,12 +60,12 @@ namespace Horizon.Agent.Performance.Providers
             {
                 // The counters are only created when a matching instance is found in this session.
                 // Otherwise they stay null, and the usage values collected later are null.
-                if (HorizonPerformanceCounter.GetInstanceNameForCurrentSession(ProcessName, out string instanceName))
+                if (PerformanceProviderExtension.GetInstanceNameForCurrentSession(ProcessName, out string instanceName))
                 {
-                    CPUUsage = HorizonPerformanceCounter.CreateCounter(this, "Process", "% Processor Time", instanceName);
-                    RAMUsage = HorizonPerformanceCounter.CreateCounter(this, "Process", "Working Set - Private", instanceName);
+                    CPUUsage = PerformanceProviderExtension.CreateCounter(this, "Process", "% Processor Time", instanceName);
+                    RAMUsage = PerformanceProviderExtension.CreateCounter(this, "Process", "Working Set - Private", instanceName);
                     SystemCPUUsage =
-                        HorizonPerformanceCounter.CreateCounter(this, "processor", "% Processor Time", "_Total");
+                        PerformanceProviderExtension.CreateCounter(this, "processor", "% Processor Time", "_Total");
                 }
                 else
                 {

@@ -24,20 +24,20 @@ namespace Horizon.Agent.Performance.Utility
             object v = null;
 
             // Look for a field whose EnumKey attribute matches the input key
-            foreach (var name in enumType.GetFields())
+            foreach (var field in enumType.GetFields())
             {
                 // Skips the enum's special value__ field.
-                if (name.IsSpecialName)
+                if (field.IsSpecialName)
                 {
                     continue;
                 }
 
-                var sessionDatas = name.GetCustomAttributes(typeof(EnumKeyAttribute), false) as EnumKeyAttribute[];
-                if (sessionDatas != null && sessionDatas.Length > 0)
+                var enumKeys = field.GetCustomAttributes(typeof(EnumKeyAttribute), false) as EnumKeyAttribute[];
+                if (enumKeys != null && enumKeys.Length > 0)
                 {
-                    if (string.Compare(key, sessionDatas[0].Key, sessionDatas[0].IgnoreCase) == 0)
+                    if (string.Compare(key, enumKeys[0].Key, enumKeys[0].IgnoreCase) == 0)
                     {
-                        v = Enum.Parse(enumType, name.Name, true);
+                        v = Enum.Parse(enumType, field.Name, true);
                         break;
                     }
                 }
