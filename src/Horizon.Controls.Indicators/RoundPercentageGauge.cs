@@ -108,7 +108,7 @@ namespace Horizon.Controls.Indicators
                     Height = min_len * (dividing_count - i) / dividing_count,
                     HorizontalAlignment = HorizontalAlignment.Center,
                     VerticalAlignment = VerticalAlignment.Bottom,
-                    DataContext = this.DataSource[i] as PercentageGaugeData
+                    DataContext = this.DataSource[i]
                 };
 
                 this.roundHost.Children.Add(item);

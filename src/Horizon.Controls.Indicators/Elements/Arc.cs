@@ -29,7 +29,7 @@ namespace Horizon.Controls.Indicators.Elements
                                         typeof(double),
                                         typeof(Arc),
                                         new FrameworkPropertyMetadata(
-                                            (double)default(double),
+                                            default(double),
                                             (FrameworkPropertyMetadataOptions.AffectsRender)));
 
         /// <summary>
@@ -40,7 +40,7 @@ namespace Horizon.Controls.Indicators.Elements
                                         typeof(double),
                                         typeof(Arc),
                                         new FrameworkPropertyMetadata(
-                                            (double)default(double),
+                                            default(double),
                                             (FrameworkPropertyMetadataOptions.AffectsRender)));
 
         /// <summary>
@@ -61,7 +61,7 @@ namespace Horizon.Controls.Indicators.Elements
                                         typeof(bool),
                                         typeof(Arc),
                                         new FrameworkPropertyMetadata(
-                                            (bool)true,
+                                            true,
                                             (FrameworkPropertyMetadataOptions.AffectsRender)));
 
         /// <summary>
