@@ -31,10 +31,10 @@ namespace Horizon.PerformanceTracker
         {
             // Limit the number of worker threads in the thread pool relative to the processor count,
             // keeping the current maximum for IO completion threads.
-            int minWk, minIO;
+            int maxWorkerThreads, maxIOThreads;
             // For example, 4 processors cap worker threads at 20.
-            ThreadPool.GetMaxThreads(out minWk, out minIO);
-            ThreadPool.SetMaxThreads(Environment.ProcessorCount * 5, minIO);
+            ThreadPool.GetMaxThreads(out maxWorkerThreads, out maxIOThreads);
+            ThreadPool.SetMaxThreads(Environment.ProcessorCount * 5, maxIOThreads);
         }
 
         public App()
