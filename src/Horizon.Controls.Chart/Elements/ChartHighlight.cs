@@ -224,10 +224,10 @@ namespace Horizon.Controls.Chart.Elements
             if (current != null)
             {
                 highlightData.X = Chart.XAxis.ToText(pt);
-                var hightlightData = new System.Collections.Generic.List<HighlightPoint>();
+                var highlightPoints = new System.Collections.Generic.List<HighlightPoint>();
                 foreach (var it in points)
                 {
-                    hightlightData.Add(new Models.HighlightPoint
+                    highlightPoints.Add(new Models.HighlightPoint
                     {
                         SeriesName = it.Key.Label,
                         X = highlightData.X,
@@ -236,7 +236,7 @@ namespace Horizon.Controls.Chart.Elements
                     });
                 }
 
-                highlightData.Points = hightlightData;
+                highlightData.Points = highlightPoints;
                 ShowTooltip(pos);
             }
 
