@@ -309,7 +309,6 @@ namespace Horizon.PerformanceTracker.ViewModels
                 {
                     if (session.Client.Type == ClientTypes.ChromeNative ||
                         session.Client.Type == ClientTypes.WebClient ||
-                        session.Client.Type == ClientTypes.WebClient ||
                         session.Client.Type == ClientTypes.HtmlAccess)
                     {
                         // The widest frame is used here; the system metric is not consulted.
